@@ -1,0 +1,30 @@
+/*
+ * Builds switcher links by adding the fdv key, the same string as
+ * ConstantHelper.ForceDesktopVersion, which the rewrite module reads: true for the desktop link,
+ * false for the mobile one.
+ */
+using EPiServer;
+
+namespace Dorvatix.Mobile.TemplateProvider.Helpers
+{
+    public static class MobileTemplateHelper
+    {
+        public static string GetDesktopVersionUrl(string url)
+        {
+            var urlBuilder = new UrlBuilder(url);
+
+            urlBuilder.QueryCollection.Add("fdv", "true");
+            
+            return urlBuilder.ToString();
+        }
+
+        public static string GetMobileVersionUrl(string url)
+        {
+            var urlBuilder = new UrlBuilder(url);
+
+            urlBuilder.QueryCollection.Add("fdv", "false");
+
+            return urlBuilder.ToString();
+        }
+    }
+}
