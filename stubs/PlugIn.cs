@@ -142,7 +142,7 @@ namespace EPiServer.PlugIn
         {
             base.OnInit(e);
 
-            foreach (var type in PlugInLocator.TypesWith<GuiPlugInAttribute>())
+            foreach (var type in PlugInLocator.TypesWith<GuiPlugInAttribute>().Where(type => PlugInLocator.SettingProperties(type).Any()))
             {
                 Form.Controls.Add(new LiteralControl("<h2>" + type.GetCustomAttribute<GuiPlugInAttribute>().DisplayName + "</h2>"));
                 foreach (var property in PlugInLocator.SettingProperties(type))
