@@ -37,6 +37,9 @@ public class SiteTests
     static string PreferenceCookie(HttpResponseMessage response) =>
         response.Headers.TryGetValues("Set-Cookie", out var cookies) ? cookies.FirstOrDefault(c => c.StartsWith("pc=")) : null;
 
+    static DateTime PreferenceCookieExpiry(HttpResponseMessage response) =>
+        DateTime.Parse(Regex.Match(PreferenceCookie(response), "expires=([^;]*)").Groups[1].Value);
+
     // Fills the plug-in manager's form as a browser would, with the given fields changed
     // (null unchecks a checkbox), and saves it.
     static Dictionary<string, string> SaveSettings(IDictionary<string, string> changes)
@@ -100,7 +103,7 @@ public class SiteTests
 
         var reversed = Get("Templates/Page.aspx?id=3&fdv=false", Mobile, "pc=pcd");
         Assert.Equal("Mobile page", Heading(Body(reversed)));
-        var expires = DateTime.Parse(Regex.Match(PreferenceCookie(reversed), "expires=([^;]*)").Groups[1].Value);
+        var expires = PreferenceCookieExpiry(reversed);
         Assert.True(expires < DateTime.Now);
     }
 
@@ -139,7 +142,7 @@ public class SiteTests
         WithSettings(new Dictionary<string, string> { ["MobileDefaultTemplateName"] = "Article.aspx", ["PreferredContentCookieExpirationDays"] = "30" }, () =>
         {
             Assert.Equal("Article, desktop only", Heading(Page("Templates/Default.aspx", Mobile)));
-            var expires = DateTime.Parse(Regex.Match(PreferenceCookie(Get("Templates/Page.aspx?fdv=true", Mobile)), "expires=([^;]*)").Groups[1].Value);
+            var expires = PreferenceCookieExpiry(Get("Templates/Page.aspx?fdv=true", Mobile));
             Assert.InRange(expires, DateTime.Now.AddDays(29), DateTime.Now.AddDays(31));
         });
         Assert.Equal("Mobile start page", Heading(Page("Templates/Default.aspx", Mobile)));
