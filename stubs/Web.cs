@@ -82,8 +82,9 @@ namespace EPiServer.Web
 
             Global.UrlRewriteProvider.OnConvertedToInternal(args);
 
-            if (args.Url.ToString() != requested)
-                context.RewritePath(args.Url.ToString());
+            var rewritten = args.Url.ToString();
+            if (rewritten != requested)
+                context.RewritePath(rewritten);
         }
 
         public void Dispose()
