@@ -105,6 +105,8 @@ public class SiteTests
         Assert.Equal("Mobile page", Heading(Body(reversed)));
         var expires = PreferenceCookieExpiry(reversed);
         Assert.True(expires < DateTime.Now);
+
+        Assert.Equal("Mobile page", Heading(Page("Templates/Page.aspx?id=3&fdv=yes", Mobile)));
     }
 
     [Fact]

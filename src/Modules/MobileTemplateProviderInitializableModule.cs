@@ -50,14 +50,15 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
                 return;
             }
 
-            // A non-empty RedirectMobileRequests answers with a 301 to that URL and asks ASP.NET
-            // to complete the request.
+            // A non-empty RedirectMobileRequests answers with a 301 to that URL, asks ASP.NET
+            // to complete the request and stops here.
             if (!string.IsNullOrEmpty(ModuleSettings.Instance.RedirectMobileRequests))
             {
                 HttpContext.Current.Response.StatusCode = 301;
                 HttpContext.Current.Response.StatusDescription = "301 Moved Permanently";
                 HttpContext.Current.Response.RedirectLocation = ModuleSettings.Instance.RedirectMobileRequests;
                 HttpContext.Current.ApplicationInstance.CompleteRequest();
+                return;
             }
 
             if (!e.IsMappableUrl)
@@ -93,6 +94,9 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
                 var response = HttpContext.Current.Response;
 
                 var fdvQs = e.Url.QueryCollection.Get(ConstantHelper.ForceDesktopVersion);
+                // Text other than true or false is treated as if the query value were absent.
+                bool forceDesktop;
+                var fdvIsBool = bool.TryParse(fdvQs, out forceDesktop);
 
                 // Empty or non-numeric text leaves 0, which gives Expires = DateTime.MinValue and
                 // so a session cookie; "30" gives a cookie that expires 30 days from now.
@@ -107,7 +111,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
 
                 // ForceDesktopVersion=true stores the desktop-preference cookie and keeps the
                 // desktop template.
-                if (!string.IsNullOrEmpty(fdvQs) && bool.Parse(fdvQs))
+                if (fdvIsBool && forceDesktop)
                 {
                     response.Cookies.Add(prefferedSiteCookie);
                     _log.Debug("No rewrite necessary for " + path + ". (Client is mobile, but is requesting desktop version)");
@@ -117,7 +121,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
                 // delete the cookie. It also clears showMobileVersion, because the request still
                 // carries the old cookie and the check below would otherwise keep the desktop
                 // template.
-                if (!string.IsNullOrEmpty(fdvQs) && !bool.Parse(fdvQs))
+                if (fdvIsBool && !forceDesktop)
                 {
                     showMobileVersion = false;
                     prefferedSiteCookie.Expires = DateTime.Now.AddDays(-1);
