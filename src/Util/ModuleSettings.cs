@@ -18,6 +18,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Util
     public class ModuleSettings
     {
         private static ModuleSettings _instance;
+        private static readonly object InstanceLock = new object();
         /// <summary>
         /// The same Guid selects the event and is passed as the raiser id when the event is raised.
         /// </summary>
@@ -73,24 +74,33 @@ namespace Dorvatix.Mobile.TemplateProvider.Util
 
         private void BroadcastSettingsChangedEvent_Raised(object sender, EventNotificationEventArgs e)
         {
-            // Clearing the static field is enough; the next Instance call builds and populates a
-            // new object.
-            _instance = null;
+            // This instance detaches its handlers and clears the static field; the next Instance
+            // call builds and populates a new object.
+            PlugInSettings.SettingsChanged -= PlugInSettings_SettingsChanged;
+            Event.Get(BroadcastSettingsChangedEventId).Raised -= BroadcastSettingsChangedEvent_Raised;
+            lock (InstanceLock)
+                _instance = null;
         }
 
         public static ModuleSettings Instance
         {
             get
             {
-                if (_instance == null)
+                // The lock lets one thread build the instance, and it is published only once
+                // populated.
+                lock (InstanceLock)
                 {
-                    _instance = new ModuleSettings();
-                    // AutoPopulate fills the properties from stored plug-in settings after the
-                    // constructor has attached the events.
-                    PlugInSettings.AutoPopulate(_instance);
-                }
+                    if (_instance == null)
+                    {
+                        var instance = new ModuleSettings();
+                        // AutoPopulate fills the properties from stored plug-in settings after the
+                        // constructor has attached the events.
+                        PlugInSettings.AutoPopulate(instance);
+                        _instance = instance;
+                    }
 
-                return _instance;
+                    return _instance;
+                }
             }
         }
     }
