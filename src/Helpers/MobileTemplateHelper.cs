@@ -1,7 +1,6 @@
 /*
- * Builds switcher links by adding the fdv key, the same string as
- * ConstantHelper.ForceDesktopVersion, which the rewrite module reads: true for the desktop link,
- * false for the mobile one.
+ * Builds switcher links by adding the ConstantHelper.ForceDesktopVersion key, which the rewrite
+ * module reads: true for the desktop link, false for the mobile one.
  */
 using EPiServer;
 
@@ -13,7 +12,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Helpers
         {
             var urlBuilder = new UrlBuilder(url);
 
-            urlBuilder.QueryCollection.Add("fdv", "true");
+            urlBuilder.QueryCollection.Add(ConstantHelper.ForceDesktopVersion, "true");
             
             return urlBuilder.ToString();
         }
@@ -22,7 +21,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Helpers
         {
             var urlBuilder = new UrlBuilder(url);
 
-            urlBuilder.QueryCollection.Add("fdv", "false");
+            urlBuilder.QueryCollection.Add(ConstantHelper.ForceDesktopVersion, "false");
 
             return urlBuilder.ToString();
         }
