@@ -119,7 +119,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Helpers
         /// "/MobileTemplates/Default.aspx". Unlike the mobile lookup, a miss leaves the out value
         /// equal to the input path rather than empty.
         /// </summary>
-        public static bool HasDesktopTemplate(string path, out string deaktopTemplatePath)
+        public static bool HasDesktopTemplate(string path, out string desktopTemplatePath)
         {
             //Handle default templates
             if (Regex.IsMatch(path, MobileDefaultTemplateName, RegexOptions.IgnoreCase))
@@ -127,7 +127,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Helpers
                 var defaultPath = Regex.Replace(path, MobileDefaultTemplateName, DesktopDefaultTemplateName, RegexOptions.IgnoreCase);
                 if (FileExists(defaultPath))
                 {
-                    deaktopTemplatePath = defaultPath;
+                    desktopTemplatePath = defaultPath;
                     return true;
                 }
             }
@@ -138,12 +138,12 @@ namespace Dorvatix.Mobile.TemplateProvider.Helpers
                 var templatePath = Regex.Replace(path, MobileTemplatesFolderDefaultName, DesktopTemplatesFolderDefaultName, RegexOptions.IgnoreCase);
                 if (FileExists(templatePath))
                 {
-                    deaktopTemplatePath = templatePath;
+                    desktopTemplatePath = templatePath;
                     return true;
                 }
             }
 
-            deaktopTemplatePath = path;
+            desktopTemplatePath = path;
             return false;
         }
     }

@@ -103,7 +103,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
                 int expireSettingAsInt = 0;
                 int.TryParse(ModuleSettings.Instance.PreferredContentCookieExpirationDays, out expireSettingAsInt);
 
-                var prefferedSiteCookie = new HttpCookie(ConstantHelper.PreferedContentCookieName)
+                var preferredSiteCookie = new HttpCookie(ConstantHelper.PreferedContentCookieName)
                                           {
                                               Expires = expireSettingAsInt == 0 ? DateTime.MinValue : DateTime.Now.AddDays(expireSettingAsInt),
                                               Value = ConstantHelper.PreferedContentDesktop
@@ -113,7 +113,7 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
                 // desktop template.
                 if (fdvIsBool && forceDesktop)
                 {
-                    response.Cookies.Add(prefferedSiteCookie);
+                    response.Cookies.Add(preferredSiteCookie);
                     _log.Debug("No rewrite necessary for " + path + ". (Client is mobile, but is requesting desktop version)");
                     return;
                 }
@@ -124,15 +124,15 @@ namespace Dorvatix.Mobile.TemplateProvider.Modules
                 if (fdvIsBool && !forceDesktop)
                 {
                     showMobileVersion = false;
-                    prefferedSiteCookie.Expires = DateTime.Now.AddDays(-1);
+                    preferredSiteCookie.Expires = DateTime.Now.AddDays(-1);
 
-                    response.SetCookie(prefferedSiteCookie);
+                    response.SetCookie(preferredSiteCookie);
                 }
 
-                var prefferdSiteCookieValue = request.Cookies.Get(ConstantHelper.PreferedContentCookieName);
+                var requestPreferredSiteCookie = request.Cookies.Get(ConstantHelper.PreferedContentCookieName);
                 // With no query value, a cookie whose value equals PreferedContentDesktop keeps
                 // the desktop template.
-                if (showMobileVersion && prefferdSiteCookieValue != null && prefferdSiteCookieValue.Value != null && prefferdSiteCookieValue.Value == ConstantHelper.PreferedContentDesktop)
+                if (showMobileVersion && requestPreferredSiteCookie != null && requestPreferredSiteCookie.Value != null && requestPreferredSiteCookie.Value == ConstantHelper.PreferedContentDesktop)
                 {
                     _log.Debug("No rewrite necessary for " + path + ". (Client has cookie with prefered content = desktop)");
                     return;
