@@ -1,4 +1,4 @@
-// Runs the add-on's jobs through HTTP against the example site started by tests/run.
+// Runs each of the add-on's features through HTTP against the example site started by tests/run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
